@@ -1,0 +1,14 @@
+namespace NorsaLia.Droid
+{
+    public partial class Resource
+    {
+        public partial class Color
+        {
+            static Color()
+            {
+                global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+            }
+            private Color() { }
+        }
+    }
+}
