@@ -1,5 +1,6 @@
 using NorsaLia.Helpers;
 using NorsaLia.Models;
+using NorsaLia.ViewModels;
 using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;

@@ -2,6 +2,7 @@ using System;
 using Xamarin.Forms;
 using FFImageLoading.Forms;
 using NorsaLia.Localization;
+using NorsaLia.Resources;
 using NorsaLia.ValueConverters;
 using NorsaLia.Views;
 
@@ -9,6 +10,11 @@ namespace NorsaLia.Pages
 {
     public partial class CalendarDayPage : ContentPage
     {
+        Image LogoImage;
+        ScrollView CalendarDayScrollView;
+        DatePicker CalendarDatePicker;
+        Label DateLabel;
+
         /// <summary>
         /// Builds the page in code; header grid stacks placeholder image, day image, dimming shade
         /// and date label in one cell.
@@ -134,7 +140,7 @@ namespace NorsaLia.Pages
             {
                 Aspect = Aspect.AspectFill,
                 BackgroundColor = Color.Black,
-                HeightRequest = (double)Application.Current.Resources["GlobalImageHeigth"],
+                HeightRequest = (OnPlatform<double>)Application.Current.Resources["GlobalImageHeigth"],
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 DownsampleToViewSize = true,
                 FadeAnimationEnabled = false,
@@ -150,7 +156,7 @@ namespace NorsaLia.Pages
             CachedImage image = new CachedImage
             {
                 Aspect = Aspect.AspectFill,
-                HeightRequest = (double)Application.Current.Resources["GlobalImageHeigth"],
+                HeightRequest = (OnPlatform<double>)Application.Current.Resources["GlobalImageHeigth"],
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 DownsampleToViewSize = true,
                 FadeAnimationEnabled = false,

@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using NorsaLia.Helpers;
 using NorsaLia.Resources;
 using NorsaLia.Services;
+using NorsaLia.ViewModels;
 using NorsaLia.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

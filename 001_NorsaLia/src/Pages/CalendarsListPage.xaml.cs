@@ -3,6 +3,7 @@ using NorsaLia.Helpers;
 using NorsaLia.Models;
 using NorsaLia.Resources;
 using NorsaLia.ValueConverters;
+using NorsaLia.ViewModels;
 using System;
 using System.Collections.Generic;
 using System.Linq;

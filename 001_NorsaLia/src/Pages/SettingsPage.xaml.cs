@@ -1,6 +1,7 @@
 using NorsaLia.Helpers;
 using NorsaLia.Resources;
 using NorsaLia.Services;
+using NorsaLia.ViewModels;
 using System;
 using Xamarin.Essentials;
 using Xamarin.Forms;

@@ -119,7 +119,7 @@ namespace NorsaLia.Services
         /// <summary>
         /// Gets the url to open the calendar online on the frontend
         /// </summary>
-        public static string GetCalendarOnlineURL(int calendarId, DateTime? date)
+        public static string GetCalendarOnlineURL(int calendarId, DateTime? date = null)
         {
             if (date.HasValue)
             {
