@@ -2,7 +2,7 @@ namespace NorsaLia.Helpers
 {
     public static class Constants
     {
-        public static readonly string ApiUrl = "https://api.calendar-publisher.example/api";
+        public static readonly string ApiUrl = System.Environment.GetEnvironmentVariable("NORSALIA_API_URL") ?? "https://api.calendar-publisher.example/api";
         public static readonly string ApiImageUrl = "https://files.calendar-publisher.example/uploads";
         public static readonly string ApiCalendarOnlineUrl = "https://calendar-publisher.example/calendar";
         public static readonly string ApiCalendarStoreUrl = "https://store.calendar-publisher.example/eng/catalogsearch/result/?q=";
