@@ -22,7 +22,7 @@ namespace NorsaLia.Tests
         /// </summary>
         public string Screen { get; private set; }
 
-        public PhoneSession(string apiUrl, string dataFolder = null, string lang = "en_GB.UTF-8")
+        public PhoneSession(string apiUrl, string dataFolder = null, string lang = "C.UTF-8")
         {
             DataFolder = dataFolder ?? Directory.CreateTempSubdirectory().FullName;
             var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Phone.dll"))
@@ -80,19 +80,22 @@ namespace NorsaLia.Tests
         }
 
         /// <summary>
-        /// The number the screen gives the element whose line holds the text, or -1.
+        /// The number the screen gives the first element whose line holds the text, after the line
+        /// that holds `after` when given; -1 when there is none.
         /// </summary>
-        public int Number(string text, int occurrence = 1)
+        public int Number(string text, string after = null)
         {
-            foreach (var line in Screen.Split('\n'))
-                if (line.StartsWith("(") && line.Contains(text) && --occurrence == 0)
-                    return int.Parse(line.Substring(1, line.IndexOf(')') - 1));
+            var lines = Screen.Split('\n');
+            int start = after == null ? 0 : Array.FindIndex(lines, l => l.Contains(after));
+            for (int i = Math.Max(start, 0); i < lines.Length && start >= 0; i++)
+                if (lines[i].StartsWith("(") && lines[i].Contains(text))
+                    return int.Parse(lines[i].Substring(1, lines[i].IndexOf(')') - 1));
             return -1;
         }
 
-        public string Tap(string text, int occurrence = 1)
+        public string Tap(string text, string after = null)
         {
-            int number = Number(text, occurrence);
+            int number = Number(text, after);
             if (number < 0)
                 throw new InvalidOperationException("No element with \"" + text + "\" on the screen:\n" + Screen);
             return Send(number.ToString());
