@@ -22,6 +22,7 @@ namespace Phone
   back         go back
   sleep        send the app to the background
   resume       bring it back
+  timezone Z   move the phone to time zone Z (e.g. Etc/GMT-14), so its clock shows another day
   notifications  list the scheduled notifications
   help         this text
   quit         leave";
@@ -193,6 +194,11 @@ namespace Phone
                     break;
                 case "resume":
                     loop.Post(_ => app.SendResume(), null);
+                    break;
+                case "timezone":
+                    Environment.SetEnvironmentVariable("TZ", parts.Length > 1 ? parts[1] : null);
+                    TimeZoneInfo.ClearCachedData();
+                    Console.WriteLine("[phone] now " + DateTime.Now.ToString("yyyy-MM-dd HH:mm"));
                     break;
                 case "notifications":
                     var notifications = ((LocalNotification)DependencyService.Get<ILocalNotification>()).ByTime();

@@ -22,7 +22,7 @@ namespace NorsaLia.Tests
         /// </summary>
         public string Screen { get; private set; }
 
-        public PhoneSession(string apiUrl, string dataFolder = null, string lang = "C.UTF-8")
+        public PhoneSession(string apiUrl, string dataFolder = null, string lang = "C.UTF-8", string timeZone = null)
         {
             DataFolder = dataFolder ?? Directory.CreateTempSubdirectory().FullName;
             var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Phone.dll"))
@@ -35,6 +35,8 @@ namespace NorsaLia.Tests
             start.Environment["XDG_DATA_HOME"] = DataFolder;
             start.Environment["NORSALIA_API_URL"] = apiUrl;
             start.Environment["LANG"] = lang;
+            if (timeZone != null)
+                start.Environment["TZ"] = timeZone;
             process = Process.Start(start);
             process.ErrorDataReceived += (s, e) => { lock (output) output.Append(e.Data == null ? "" : e.Data + "\n"); };
             process.BeginErrorReadLine();
