@@ -112,6 +112,8 @@ namespace NorsaLia.Tests
                     process.Kill();
             }
             process.Dispose();
+            if (output.ToString().Contains("[phone] app error"))
+                throw new InvalidOperationException("The app threw on the phone:\n" + output);
         }
     }
 }
