@@ -26,7 +26,7 @@ namespace NorsaLia.Tests
 
         static DateTime Today => CalendarServer.Today;
 
-        static string Day(DateTime date) => "Day of hope " + date.ToString("yyyy-MM-dd");
+        static string Day(DateTime date) => CalendarServer.EnglishTitle(date);
 
         static PhoneSession WithCalendar(string title, string folder = null, string timeZone = null)
         {

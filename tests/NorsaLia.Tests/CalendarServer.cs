@@ -24,6 +24,13 @@ namespace NorsaLia.Tests
 
         public static DateTime Today => DateTime.Today;
 
+        /// <summary>
+        /// The title of the English calendar's day.
+        /// </summary>
+        public static string EnglishTitle(DateTime date) => Title("hope", date);
+
+        static string Title(string word, DateTime date) => $"Day of {word} {date:yyyy-MM-dd}";
+
         static string Start()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
@@ -61,7 +68,7 @@ namespace NorsaLia.Tests
             date = date.ToString("yyyy-MM-dd"),
             scripture = $"Let {word} guide you.",
             @ref = $"Psalm {date.Day}:{date.Month}",
-            title = $"Day of {word} {date:yyyy-MM-dd}",
+            title = Title(word, date),
             text = $"<p>Text of {word} for {date:yyyy-MM-dd}.</p><p>Second paragraph.</p>",
             daily_reading = $"Reading {date.Day}",
         };

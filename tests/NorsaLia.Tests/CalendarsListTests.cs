@@ -54,7 +54,7 @@ namespace NorsaLia.Tests
                 InstallCalendar(phone, "Morning Light");
                 Assert.Contains("[Today] | Calendars", phone.Screen);
                 Assert.Contains("Morning Light\n(1) Date", phone.Screen);
-                Assert.Contains($"Day of hope {CalendarServer.Today:yyyy-MM-dd}", phone.Screen);
+                Assert.Contains(CalendarServer.EnglishTitle(CalendarServer.Today), phone.Screen);
 
                 phone.Send("tab 2");
                 InstallCalendar(phone, "Word for Today");

@@ -16,7 +16,7 @@ namespace NorsaLia.Tests
 
         static DateTime Today => CalendarServer.Today;
 
-        static string Day(DateTime date) => "Day of hope " + date.ToString("yyyy-MM-dd");
+        static string Day(DateTime date) => CalendarServer.EnglishTitle(date);
 
         /// <summary>
         /// Bookmarks today and tomorrow of the English calendar, then opens the notes page.

@@ -10,8 +10,6 @@ namespace NorsaLia.Tests
     /// </summary>
     public class SettingsTests
     {
-        static DateTime Today => CalendarServer.Today;
-
         static string[] Notifications(PhoneSession phone) =>
             phone.Send("notifications").Split('\n').Where(l => l.Length > 16 && char.IsDigit(l[0]) && l.Contains(" | ")).ToArray();
 
