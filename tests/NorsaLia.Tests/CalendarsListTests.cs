@@ -82,7 +82,7 @@ namespace NorsaLia.Tests
         }
 
         [Fact]
-        public async Task UpdateReplacesTheStoredDays()
+        public async Task UpdateReplacesTheStoredDaysAndKeepsThemWhenAnotherCalendarIsInstalled()
         {
             var folder = Directory.CreateTempSubdirectory().FullName;
             using (var phone = new PhoneSession(CalendarServer.Url, folder))
@@ -91,6 +91,8 @@ namespace NorsaLia.Tests
                 phone.Send("tab 2");
                 Assert.Contains("ALERT Calendar updated", phone.Tap(Update, "Morning Light"));
                 phone.Send("1");
+                phone.Send("tab 2");
+                InstallCalendar(phone, "Word for Today");
             }
             var database = new LocalDatabase(Path.Combine(folder, "LocalDatabase.db3"));
             Assert.Equal(121, (await database.GetAllCalendarDaysAsync(1)).Count);

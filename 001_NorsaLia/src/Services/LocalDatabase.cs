@@ -94,7 +94,7 @@ namespace NorsaLia.Services
             await this.database.RunInTransactionAsync((SQLiteConnection tran) =>
             {
                 tran.Query<CalendarDay>("DELETE FROM CalendarDay WHERE product_id = ? AND date >= ?", product_id, firstDay);
-                tran.InsertAll(orderedItems, true);
+                tran.InsertAll(orderedItems, "OR REPLACE", true);
             });
         }
         public Task<List<CalendarDay>> GetAllCalendarDaysAsync(int product_id) => this.database.Table<CalendarDay>().Where(i => i.product_id == product_id).ToListAsync();
