@@ -99,7 +99,7 @@ namespace NorsaLia.Tests
                 Assert.Contains(Day(sunday), phone.Tap("[Su]"));
 
                 phone.Tap("Date");
-                Assert.Contains($"date: {Today:yyyy-MM-dd} [{Today.AddDays(-40):yyyy-MM-dd} .. {Today.AddDays(80):yyyy-MM-dd}]", phone.Screen);
+                Assert.Contains($"date: {sunday:yyyy-MM-dd} [{Today.AddDays(-40):yyyy-MM-dd} .. {Today.AddDays(80):yyyy-MM-dd}]", phone.Screen);
                 Assert.Contains(Day(Today.AddDays(30)), phone.Send(phone.Number("date:") + " " + Today.AddDays(30).ToString("yyyy-MM-dd")));
             }
         }
@@ -157,7 +157,7 @@ namespace NorsaLia.Tests
         {
             using (var phone = WithCalendar("Morning Light"))
             {
-                var end = $"Second paragraph.\nReading {Today.Day}\n\nhttps://calendar-publisher.example/calendar/1/date/{Today:yyyy-MM-dd}\n";
+                var end = $"Text of hope for {Today:yyyy-MM-dd}.\n\nSecond paragraph.\nReading {Today.Day}\n\nhttps://calendar-publisher.example/calendar/1/date/{Today:yyyy-MM-dd}\n";
                 foreach (var (answer, line) in new[] { ("1", "clipboard: "), ("2", "SMS: "), ("3", "e-mail: Daily devotional: "), ("4", "share (Share with other apps): ") })
                 {
                     Assert.Contains("SHEET Share", phone.Tap(Share));

@@ -69,7 +69,7 @@ namespace NorsaLia.Tests
             scripture = $"Let {word} guide you.",
             @ref = $"Psalm {date.Day}:{date.Month}",
             title = Title(word, date),
-            text = $"<p>Text of {word} for {date:yyyy-MM-dd}.</p><p>Second paragraph.</p>",
+            text = $"<p>Text of {word} for {date:yyyy-MM-dd}.</p><blockquote><p>Second paragraph.</p></blockquote>",
             daily_reading = $"Reading {date.Day}",
         };
 

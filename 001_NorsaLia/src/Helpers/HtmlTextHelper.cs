@@ -91,8 +91,10 @@ namespace NorsaLia.Helpers
 
             var builder = new System.Text.StringBuilder();
 
+            // A block inside another one is already in the outer block's text.
             var results = document.All.Where(p => (p.LocalName.Equals("div") || p.LocalName.Equals("p")
-                 || p.LocalName.Equals("ul") || p.LocalName.Equals("ol") || p.LocalName.Equals("blockquote")));
+                 || p.LocalName.Equals("ul") || p.LocalName.Equals("ol") || p.LocalName.Equals("blockquote"))
+                 && p.ParentElement.Closest("div, p, ul, ol, blockquote") == null);
             foreach (var result in results)
             {
                 // Paragraphs holding only a non-breaking space are skipped.

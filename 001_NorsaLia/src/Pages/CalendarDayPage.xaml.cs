@@ -131,9 +131,9 @@ namespace NorsaLia.Pages
             if (days != null && days.Length == 2) {
                 CalendarDatePicker.MinimumDate = days[0].GetDate;
                 CalendarDatePicker.MaximumDate = days[1].GetDate;
-                // Setting Date to today before Focus means the picker always opens on today rather
-                // than the entry currently shown.
-                CalendarDatePicker.Date = DateTime.Now;
+                // The picker opens on the entry currently shown (today when none is), so setting
+                // its Date does not load another day before the user picks one.
+                CalendarDatePicker.Date = viewModel.CalendarDay?.GetDate ?? DateTime.Now;
                 CalendarDatePicker.Focus();
             }
         }

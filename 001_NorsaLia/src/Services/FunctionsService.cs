@@ -159,6 +159,9 @@ namespace NorsaLia.Services
                         langCode = langCode.Substring(0, 2);
                     }
 
+                    // The token is created before the locale lookup, so a call made during the
+                    // lookup or during SpeakAsync finds it live and cancels.
+                    var cToken = speakCToken = new CancellationTokenSource();
                     var locales = await TextToSpeech.GetLocalesAsync();
 
                     // Contains, not equality, so "de" also matches a locale language like "de-AT";
@@ -191,10 +194,11 @@ namespace NorsaLia.Services
 
                         DependencyService.Get<IAudioFunctions>().SetAudioOnBackground(true);
 
-                        // The token is created before speaking so a call made during SpeakAsync
-                        // finds it live and cancels.
-                        speakCToken = new CancellationTokenSource();
-                        await TextToSpeech.SpeakAsync(textToRead, options, cancelToken: speakCToken.Token);
+                        await TextToSpeech.SpeakAsync(textToRead, options, cancelToken: cToken.Token);
+                        // A reading started after this one was stopped owns the token and the
+                        // icon now.
+                        if (speakCToken != cToken)
+                            return;
                         // Cancels the token after a natural finish as well, so IsReading turns
                         // false and the next call starts reading instead of stopping.
                         StopReading();
@@ -213,7 +217,11 @@ namespace NorsaLia.Services
                         });
                     }
                     else
+                    {
+                        // Nothing is read, so the next call starts reading instead of stopping.
+                        cToken.Cancel();
                         await Application.Current.MainPage.DisplayAlert(AppResources.Function_SpeechOutputNotSupportedTitle, AppResources.Function_SpeechOutputNotSupportedBody, AppResources.Dialog_OK);
+                    }
                 }
             }
         }

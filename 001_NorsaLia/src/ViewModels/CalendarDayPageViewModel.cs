@@ -234,27 +234,31 @@ namespace NorsaLia.ViewModels
             {
                 IsBusy = true;
 
-                // Fetches up to 366 days so a full leap year fits into one request.
-                var calendarDays = await OnlineStore.GetCalendarDaysAsync(Calendar.id, 366);
-
-                // An empty reply leaves the local days and LastLocalCalendarUpdate as they were,
-                // so the check will try again next time.
-                if (calendarDays.Any())
+                try
                 {
-                    await App.Database.UpdateNewCalendarDays(calendarDays, Calendar.id);
+                    // Fetches up to 366 days so a full leap year fits into one request.
+                    var calendarDays = await OnlineStore.GetCalendarDaysAsync(Calendar.id, 366);
 
-                    // The timestamp is saved only after the new days are stored, so a failure on
-                    // the way does not mark the calendar as fresh.
-                    Calendar.LastLocalCalendarUpdate = DateTime.Now;
-                    await App.Database.UpdateCalendarWithChildrenAsync(Calendar);
+                    // An empty reply leaves the local days and LastLocalCalendarUpdate as they were,
+                    // so the check will try again next time.
+                    if (calendarDays.Any())
+                    {
+                        await App.Database.UpdateNewCalendarDays(calendarDays, Calendar.id);
 
-                    if (openToday)
-                        await OpenToday();
+                        // The timestamp is saved only after the new days are stored, so a failure on
+                        // the way does not mark the calendar as fresh.
+                        Calendar.LastLocalCalendarUpdate = DateTime.Now;
+                        await App.Database.UpdateCalendarWithChildrenAsync(Calendar);
+
+                        if (openToday)
+                            await OpenToday();
+                    }
                 }
-
-                // On an exception before this point IsBusy stays true, and later refreshes and
-                // note loads on this view model are skipped.
-                IsBusy = false;
+                finally
+                {
+                    // Reset on an exception too, so later refreshes on this view model still run.
+                    IsBusy = false;
+                }
             }
         }
 

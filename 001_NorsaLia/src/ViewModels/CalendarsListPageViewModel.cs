@@ -60,52 +60,57 @@ namespace NorsaLia.ViewModels
 
             IsBusy = true;
 
-            var newCalendarList = new List<Product>();
-
-            var calendars = await App.Database.GetCalendarsWithChildrenAsync();
-
-            // If there is a local copy, it is shown and the store is refreshed in the background;
-            // with none, the list comes straight from the store.
-            if (calendars.Count() > 0)
+            try
             {
-                foreach (var calendar in calendars)
+                var newCalendarList = new List<Product>();
+
+                var calendars = await App.Database.GetCalendarsWithChildrenAsync();
+
+                // If there is a local copy, it is shown and the store is refreshed in the background;
+                // with none, the list comes straight from the store.
+                if (calendars.Count() > 0)
                 {
-                    calendar.IsInstalled = await App.Database.FoundCalendarDay(calendar.id);
-                    if (calendar.IsInstalled)
+                    foreach (var calendar in calendars)
                     {
-                        // Inserting at index 0 puts installed calendars first, in reverse of the
-                        // order they were read.
-                        newCalendarList.Insert(0, calendar);
+                        calendar.IsInstalled = await App.Database.FoundCalendarDay(calendar.id);
+                        if (calendar.IsInstalled)
+                        {
+                            // Inserting at index 0 puts installed calendars first, in reverse of the
+                            // order they were read.
+                            newCalendarList.Insert(0, calendar);
+                        }
+                        else if (!ShowAllCalendars)
+                        {
+                            newCalendarList.Add(calendar);
+                        }
                     }
-                    else if (!ShowAllCalendars)
+
+                    // Not awaited, so the store refresh does not hold up the list; the list shown
+                    // stays the local copy until the next load.
+                    UpdateCalendars();
+                }
+                else
+                {
+                    var onlineCalendars = await OnlineStore.GetCalendarsAsync();
+                    // NothingFound is set only on this store path, so a local list never clears an
+                    // earlier true value.
+                    NothingFound = !onlineCalendars.Any();
+                    foreach(var calendar in onlineCalendars)
                     {
+                        calendar.IsInstalled = await App.Database.FoundCalendarDay(calendar.id);
                         newCalendarList.Add(calendar);
                     }
+
+                    await App.Database.UpdateCalendarsWithChildrenAsync(onlineCalendars);
                 }
 
-                // Not awaited, so the store refresh does not hold up the list; the list shown
-                // stays the local copy until the next load.
-                UpdateCalendars();
+                Calendars = new ObservableCollection<Product>(newCalendarList);
+                OnPropertyChanged("Calendars");
             }
-            else
+            finally
             {
-                var onlineCalendars = await OnlineStore.GetCalendarsAsync();
-                // NothingFound is set only on this store path, so a local list never clears an
-                // earlier true value.
-                NothingFound = !onlineCalendars.Any();
-                foreach(var calendar in onlineCalendars)
-                {
-                    calendar.IsInstalled = await App.Database.FoundCalendarDay(calendar.id);
-                    newCalendarList.Add(calendar);
-                }
-
-                await App.Database.UpdateCalendarsWithChildrenAsync(onlineCalendars);
+                IsBusy = false;
             }
-
-            Calendars = new ObservableCollection<Product>(newCalendarList);
-            OnPropertyChanged("Calendars");
-
-            IsBusy = false;
         }
 
         private async Task UpdateCalendars()

@@ -147,7 +147,7 @@ namespace NorsaLia.Views
             }
         }
 
-        private async void AddCalendarDayTextBlocks(string htmlText, Models.Product calendar)
+        private void AddCalendarDayTextBlocks(string htmlText, Models.Product calendar)
         {
             // Plain text with no leading tag would otherwise produce no p element and show
             // nothing. For example "Hello" becomes "<p>Hello</p>". Only the first character is
@@ -155,13 +155,15 @@ namespace NorsaLia.Views
             if (!htmlText.StartsWith("<", StringComparison.OrdinalIgnoreCase))
                 htmlText = "<p>" + htmlText + "</p>";
 
-            var config = Configuration.Default;
-            var context = BrowsingContext.New(config);
-            var source = await context.OpenAsync(request => request.Content(htmlText));
+            // Parsed synchronously, so the text blocks are added before the reading and a rebuild
+            // that follows cannot append them after its own.
+            var source = new HtmlParser().ParseDocument(htmlText);
 
             // source.All walks every element in document order, so the paragraph and list blocks
-            // come out in the order they appear in the text.
-            var content = source.All.Where(p => p.LocalName.Equals("p") || p.LocalName.Equals("ul") || p.LocalName.Equals("ol") || p.LocalName.Equals("blockquote"));
+            // come out in the order they appear in the text. A block inside another one is part of
+            // the outer block's label and is not added again.
+            var content = source.All.Where(p => (p.LocalName.Equals("p") || p.LocalName.Equals("ul") || p.LocalName.Equals("ol") || p.LocalName.Equals("blockquote"))
+                && p.ParentElement.Closest("p, ul, ol, blockquote") == null);
             foreach (var element in content)
             {
                 // Blocks that are empty or hold only a non-breaking space are skipped so they
@@ -265,15 +267,16 @@ namespace NorsaLia.Views
             if (calendar.lang.isRTF == true)
             {
                 // The direction wrapper is added before the digits are converted. The conversion
-                // therefore runs over the whole string, markup included.
+                // therefore runs over the whole string, markup included, but numeric character
+                // references such as "&#160;" keep their digits.
                 text = SetRtLTextDirection(text);
 
                 // When isRTF is true, lang.code must be set, because it is read here without a
                 // null check.
                 if (calendar.lang.code.StartsWith("ar", StringComparison.OrdinalIgnoreCase))
-                    text = ReplaceArabicNumbers(text);
+                    text = System.Text.RegularExpressions.Regex.Replace(text, @"&#\w+;|[^&]+", m => m.Value.StartsWith("&#") ? m.Value : ReplaceArabicNumbers(m.Value));
                 else if (calendar.lang.code.StartsWith("fa", StringComparison.OrdinalIgnoreCase))
-                    text = ReplacePersianNumbers(text);
+                    text = System.Text.RegularExpressions.Regex.Replace(text, @"&#\w+;|[^&]+", m => m.Value.StartsWith("&#") ? m.Value : ReplacePersianNumbers(m.Value));
             }
             return text;
         }
