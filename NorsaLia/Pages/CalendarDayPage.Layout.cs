@@ -78,7 +78,7 @@ namespace NorsaLia.Pages
 
             LogoImage = new Image
             {
-                Source = (ImageSource)new Xamarin.Forms.ImageSourceConverter().ConvertFromInvariantString("icon"),
+                Source = "icon",
                 HeightRequest = 40,
                 VerticalOptions = LayoutOptions.Center,
             };
@@ -100,10 +100,10 @@ namespace NorsaLia.Pages
 
             var titleLabel = new Label
             {
-                FontSize = (Double)new FontSizeConverter().ConvertFromInvariantString("Body"),
+                FontSize = Device.GetNamedSize(NamedSize.Body, typeof(Label)),
                 MaxLines = 1,
                 LineBreakMode = LineBreakMode.TailTruncation,
-                FontAttributes = (FontAttributes)new FontAttributesConverter().ConvertFromInvariantString("Bold"),
+                FontAttributes = FontAttributes.Bold,
                 TextColor = Color.White,
                 VerticalOptions = LayoutOptions.Center,
             };
@@ -126,10 +126,10 @@ namespace NorsaLia.Pages
             CalendarDayScrollView.VerticalOptions = LayoutOptions.FillAndExpand;
 
             Grid grid = new Grid();
-            grid.RowDefinitions.Add(new RowDefinition { Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("Auto") });
-            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("60") });
-            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("*") });
-            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("60") });
+            grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(60) });
+            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(60) });
 
             CalendarDatePicker = new DatePicker();
             CalendarDatePicker.DateSelected += Event_DateSelected;
@@ -146,10 +146,10 @@ namespace NorsaLia.Pages
                 FadeAnimationEnabled = false,
                 FadeAnimationForCachedImages = false,
                 CacheDuration = TimeSpan.FromDays(6),
-                ErrorPlaceholder = (ImageSource)new FFImageLoading.Forms.ImageSourceConverter().ConvertFromInvariantString("defaultBg.jpg"),
-                LoadingPlaceholder = (ImageSource)new FFImageLoading.Forms.ImageSourceConverter().ConvertFromInvariantString("defaultBg.jpg"),
+                ErrorPlaceholder = "defaultBg.jpg",
+                LoadingPlaceholder = "defaultBg.jpg",
                 LoadingPriority = FFImageLoading.Work.LoadingPriority.Lowest,
-                Source = (ImageSource)new FFImageLoading.Forms.ImageSourceConverter().ConvertFromInvariantString("https://media.example/randomBgImages/")
+                Source = "https://media.example/randomBgImages/"
             };
             grid.Children.Add(imageForLoad, 0, 3, 0, 1);
 
@@ -160,7 +160,7 @@ namespace NorsaLia.Pages
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 DownsampleToViewSize = true,
                 FadeAnimationEnabled = false,
-                Source = (ImageSource)new FFImageLoading.Forms.ImageSourceConverter().ConvertFromInvariantString("bg_image.jpg")
+                Source = "bg_image.jpg"
             };
             grid.Children.Add(image, 0, 3, 0, 1);
 
@@ -173,12 +173,12 @@ namespace NorsaLia.Pages
 
             DateLabel = new Label
             {
-                HorizontalTextAlignment = (TextAlignment)new TextAlignmentConverter().ConvertFromInvariantString("Center"),
+                HorizontalTextAlignment = TextAlignment.Center,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.Center,
                 MaxLines = 2,
                 Style = (Style)Application.Current.Resources["GlobalLabelHomeDateString"],
-                FontAttributes = (FontAttributes)new FontAttributesConverter().ConvertFromInvariantString("None"),
+                FontAttributes = FontAttributes.None,
             };
             DateLabel.SetBinding(Label.TextProperty, "DayHeader");
             grid.Children.Add(DateLabel, 0, 3, 0, 1);
@@ -188,7 +188,7 @@ namespace NorsaLia.Pages
                 Text = "\uF053",
                 Style = (Style)Application.Current.Resources["GlobalButtonIconFontBig"],
                 TextColor = Color.White,
-                FontSize = (Double)new FontSizeConverter().ConvertFromInvariantString("60"),
+                FontSize = 60,
                 Opacity = 0.3,
             };
             previousDayButton.SetBinding(VisualElement.IsVisibleProperty, new Binding("CalendarDay", converter: (IValueConverter)Resources["TrueNullToBool"]));
@@ -200,7 +200,7 @@ namespace NorsaLia.Pages
                 Text = "\uF054",
                 Style = (Style)Application.Current.Resources["GlobalButtonIconFontBig"],
                 TextColor = Color.White,
-                FontSize = (Double)new FontSizeConverter().ConvertFromInvariantString("60"),
+                FontSize = 60,
                 Opacity = 0.3,
             };
             nextDayButton.SetBinding(VisualElement.IsVisibleProperty, new Binding("CalendarDay", converter: (IValueConverter)Resources["TrueNullToBool"]));
@@ -252,7 +252,7 @@ namespace NorsaLia.Pages
             shareButton.SetAppThemeColor(Button.TextColorProperty, Color.Black, Color.White);
             shareButton.Clicked += ShareButton_Clicked;
 
-            var veticalLayout = new StackLayout
+            var actionButtonsLayout = new StackLayout
             {
                 Padding = new Thickness(0),
                 Orientation = StackOrientation.Horizontal,
@@ -279,13 +279,13 @@ namespace NorsaLia.Pages
             var notFoundLabel = new Label
             {
                 Text = AppResources.CalendarDay_DialogNotFoundBody,
-                HorizontalTextAlignment = (TextAlignment)new TextAlignmentConverter().ConvertFromInvariantString("Center"),
-                FontAttributes = (FontAttributes)new FontAttributesConverter().ConvertFromInvariantString("Bold"),
+                HorizontalTextAlignment = TextAlignment.Center,
+                FontAttributes = FontAttributes.Bold,
                 FontSize = (Double)Application.Current.Resources["GlobalFontSizeTitle"],
             };
             notFoundLabel.SetAppThemeColor(Label.TextColorProperty, Color.Black, Color.White);
 
-            var updateCalendar = new Button
+            var updateCalendarButton = new Button
             {
                 Text = "\uF2F1",
                 Style = (Style)Application.Current.Resources["GlobalButtonIconFontBig"],
@@ -294,15 +294,15 @@ namespace NorsaLia.Pages
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 HeightRequest = 50,
             };
-            updateCalendar.SetBinding(VisualElement.IsVisibleProperty, new Binding("Calendar", converter: (IValueConverter)Resources["TrueNullToBool"]));
-            updateCalendar.Clicked += UpdateCalendar_Clicked;
+            updateCalendarButton.SetBinding(VisualElement.IsVisibleProperty, new Binding("Calendar", converter: (IValueConverter)Resources["TrueNullToBool"]));
+            updateCalendarButton.Clicked += UpdateCalendar_Clicked;
 
             var notFoundLayout = new StackLayout
             {
                 Margin = new Thickness(15),
                 Children = {
                     notFoundLabel,
-                    updateCalendar
+                    updateCalendarButton
                 }
             };
             notFoundLayout.SetBinding(VisualElement.IsVisibleProperty, new Binding("CalendarDay", converter: (IValueConverter)Resources["FalseNullToBool"]));
@@ -361,7 +361,7 @@ namespace NorsaLia.Pages
                 Children = {
                     grid,
                     weekDaysView,
-                    veticalLayout,
+                    actionButtonsLayout,
                     busyView,
                     notFoundLayout,
                     calendarDayView,

@@ -29,17 +29,4 @@ namespace FFImageLoading.Forms
         public bool FadeAnimationForCachedImages { get; set; }
         public TimeSpan CacheDuration { get; set; }
     }
-
-    /// <summary>
-    /// An absolute address gives a UriImageSource, anything else a file name.
-    /// </summary>
-    public class ImageSourceConverter : TypeConverter
-    {
-        public override object ConvertFromInvariantString(string value)
-        {
-            return Uri.TryCreate(value, UriKind.Absolute, out Uri uri) && uri.Scheme != "file"
-                ? ImageSource.FromUri(uri)
-                : ImageSource.FromFile(value);
-        }
-    }
 }
