@@ -31,12 +31,12 @@ namespace NorsaLia.Helpers
             double FontSizeTitle = (double)Application.Current.Resources["GlobalFontSizeTitle"];
 
             //change and override some styles for arabic, persian, etc.
-            string rtl;
-            string ltr;
-            string center;
-            string general;
-            string general2;
-            string rtl_lang;
+            string scriptureStyle;
+            string referenceStyle;
+            string titleStyle;
+            string textStyle;
+            string dailyReadingStyle;
+            string doctype;
 
             String fontfamily = "body {font-family: sans-serif;}";
 
@@ -45,12 +45,12 @@ namespace NorsaLia.Helpers
             // included, after the cleanup above.
             if (language.isRTF)
             {
-                rtl = "text-align:right;direction:rtl;";
-                ltr = "text-align:left;direction:rtl;";
-                center = "text-align:right;direction:rtl;";
-                general = "text-align:justify;text-justify:inter-word;direction:rtl;";
-                general2 = "text-align:center;direction:rtl;";
-                rtl_lang = "<!DOCTYPE html lang=\"fa\" dir=\"rtl\">";
+                scriptureStyle = "text-align:right;direction:rtl;";
+                referenceStyle = "text-align:left;direction:rtl;";
+                titleStyle = "text-align:right;direction:rtl;";
+                textStyle = "text-align:justify;text-justify:inter-word;direction:rtl;";
+                dailyReadingStyle = "text-align:center;direction:rtl;";
+                doctype = "<!DOCTYPE html lang=\"fa\" dir=\"rtl\">";
 
                 // Prefix match, so "ar" and "ar-EG" both count; other right-to-left codes keep
                 // ASCII digits.
@@ -73,13 +73,13 @@ namespace NorsaLia.Helpers
             }
             else
             {
-                rtl = "text-align:justify;text-justify:inter-word;";
-                ltr = "text-align:right;";
-                center = "text-align:left;";
-                general = "text-align:justify;text-justify:inter-word;";
-                general2 = "text-align:center;";
+                scriptureStyle = "text-align:justify;text-justify:inter-word;";
+                referenceStyle = "text-align:right;";
+                titleStyle = "text-align:left;";
+                textStyle = "text-align:justify;text-justify:inter-word;";
+                dailyReadingStyle = "text-align:center;";
 
-                rtl_lang = "<!DOCTYPE html lang=\"" + language.code + "\">";
+                doctype = "<!DOCTYPE html lang=\"" + language.code + "\">";
 
                 if (language.code.StartsWith("te", compare))
                 {
@@ -89,8 +89,7 @@ namespace NorsaLia.Helpers
                 }
             }
 
-            // Doubled braces emit literal CSS braces. Slots: rtl styles scripture, ltr reference,
-            // center title, general text, general2 daily_reading.
+            // Doubled braces emit literal CSS braces.
             return String.Format(@"{0}
                     <head>
                     <style>*{{-webkit-user-select: none; -webkit-hyphens: auto; hyphens: auto;}}{1}</style>
@@ -102,8 +101,8 @@ namespace NorsaLia.Helpers
                     <div style=""{11}margin-bottom:0.8em;margin-right:0.3em;margin-left:0.3em;font-size:{12}px;"">{13}</div>
                     <div style=""{14}font-size:{15}px;margin-right:0.3em;margin-left:0.3em;margin-bottom:0.8em"">{16}</div>
                     </body>
-                    </html>", rtl_lang, fontfamily, rtl, FontSizeScripture, scripture, ltr, FontSizeInfo, reference, center, FontSizeTitle, title,
-                             general, FontSizeText, text, general2, FontSizeInfo, daily_reading);
+                    </html>", doctype, fontfamily, scriptureStyle, FontSizeScripture, scripture, referenceStyle, FontSizeInfo, reference, titleStyle, FontSizeTitle, title,
+                             textStyle, FontSizeText, text, dailyReadingStyle, FontSizeInfo, daily_reading);
         }
 
         public static string replaceArabicNumbers(string text)

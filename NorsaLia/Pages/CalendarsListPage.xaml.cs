@@ -130,13 +130,13 @@ namespace NorsaLia.Pages
                     {
                         // DisplayAlert returns true for the accept button, which here is the
                         // install choice.
-                        bool isNotOk = await DisplayAlert(
+                        bool install = await DisplayAlert(
                            AppResources.Calendars_DialogSuggestionHeader,
                            AppResources.Calendars_DialogSuggestionBody1 + " \"" + calendar.title + "\"." + Environment.NewLine + AppResources.Calendars_DialogSuggestionBody2,
                            AppResources.Calendars_DialogSuggestionInstall,
                            AppResources.Calendars_DialogSuggestionLater);
 
-                        if (isNotOk)
+                        if (install)
                         {
                             await DownloadCalendar(calendar);
                             return;
@@ -187,7 +187,7 @@ namespace NorsaLia.Pages
                 // elsewhere leaves the visible tab unchanged.
                 if (switchToView == true && parent.CurrentPage == parent.Children[1])
                 {
-                    parent.CurrentPage = (parent.Children[0]);
+                    parent.CurrentPage = parent.Children[0];
                 }
             }
             else

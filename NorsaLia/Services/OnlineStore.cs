@@ -49,9 +49,9 @@ namespace NorsaLia.Services
             {
                 // The response status is not checked, so an error page's body is parsed like a
                 // calendar list and usually ends in the catch.
-                var calendarDaysStream = await this.HttpClient.GetAsync(String.Format(Constants.Url_GetCalendarDays_P, product_id, limit));
+                var calendarDaysResponse = await this.HttpClient.GetAsync(String.Format(Constants.Url_GetCalendarDays_P, product_id, limit));
 
-                using (Stream stream = await calendarDaysStream.Content.ReadAsStreamAsync())
+                using (Stream stream = await calendarDaysResponse.Content.ReadAsStreamAsync())
                 using (var streamReader = new StreamReader(stream))
                 using (var jsonTextReader = new JsonTextReader(streamReader))
                 {
@@ -75,9 +75,9 @@ namespace NorsaLia.Services
                 int calendar_type_id = 3;
                 int list_type_id = 4;
 
-                var calendarsStream = await this.HttpClient.GetAsync(String.Format(Constants.Url_GetCalendars_P, calendar_type_id, list_type_id));
+                var calendarsResponse = await this.HttpClient.GetAsync(String.Format(Constants.Url_GetCalendars_P, calendar_type_id, list_type_id));
 
-                using (Stream stream = await calendarsStream.Content.ReadAsStreamAsync())
+                using (Stream stream = await calendarsResponse.Content.ReadAsStreamAsync())
                 using (var streamReader = new StreamReader(stream))
                 using (var jsonTextReader = new JsonTextReader(streamReader))
                 {

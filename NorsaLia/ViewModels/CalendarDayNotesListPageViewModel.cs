@@ -58,8 +58,8 @@ namespace NorsaLia.ViewModels
 
             var newNotesList = new List<CalendarDayNote>();
 
-            var calendarDayNote = await App.Database.GetAllCalendarDayNotesAsync();
-            foreach (var note in calendarDayNote)
+            var calendarDayNotes = await App.Database.GetAllCalendarDayNotesAsync();
+            foreach (var note in calendarDayNotes)
             {
                 newNotesList.Add(note);
             }
@@ -81,13 +81,13 @@ namespace NorsaLia.ViewModels
 
             var searchList = new List<CalendarDayNote>();
 
-            foreach (var iter in calendarDays)
+            foreach (var calendarDay in calendarDays)
             {
                 var note = new CalendarDayNote
                 {
-                    product_id = iter.product_id,
-                    date = iter.date,
-                    text = CalendarDayNoteHelper.GetNoteText(iter),
+                    product_id = calendarDay.product_id,
+                    date = calendarDay.date,
+                    text = CalendarDayNoteHelper.GetNoteText(calendarDay),
                     createdAt = DateTime.Now
                 };
 

@@ -89,7 +89,7 @@ namespace NorsaLia.Views
             // Scripture wrapped in paragraph tags gets extra bottom spacing from the HTML, and the
             // -15 bottom margin pulls the reference label back up to sit under the verse.
             var marginAdjust = CalendarDay.scripture.Contains("</p>") ? -15 : 0;
-            var calendarDayTitleLabel = new Label
+            var scriptureLabel = new Label
             {
                 FontSize = (double)Application.Current.Resources["GlobalFontSizeScripture"],
                 HorizontalOptions = LayoutOptions.FillAndExpand,
@@ -101,9 +101,9 @@ namespace NorsaLia.Views
                 LineHeight = 1.15d
             };
             // The first colour applies in the light theme and the second in the dark theme.
-            calendarDayTitleLabel.SetAppThemeColor(Label.TextColorProperty, Color.FromHex("#a72024"), Color.FromHex("#FF453A"));
+            scriptureLabel.SetAppThemeColor(Label.TextColorProperty, Color.FromHex("#a72024"), Color.FromHex("#FF453A"));
 
-            var calendarDayDateLabel = new Label
+            var referenceLabel = new Label
             {
                 FontSize = (double)Application.Current.Resources["GlobalFontSizeInfo"],
                 Margin = new Thickness(0, 5, 0, 5),
@@ -114,20 +114,20 @@ namespace NorsaLia.Views
                 TextType = TextType.Text,
                 LineHeight = 1.15d
             };
-            calendarDayDateLabel.SetAppThemeColor(Label.TextColorProperty, Color.Black, Color.White);
+            referenceLabel.SetAppThemeColor(Label.TextColorProperty, Color.Black, Color.White);
 
-            StackContent.Children.Add(calendarDayTitleLabel);
-            StackContent.Children.Add(calendarDayDateLabel);
+            StackContent.Children.Add(scriptureLabel);
+            StackContent.Children.Add(referenceLabel);
 
             if (!string.IsNullOrEmpty(CalendarDay.title))
             {
                 // A title in paragraph tags already carries its own bottom spacing, so it gets -5
                 // instead of the usual 15.
-                var marginDateAdjust = CalendarDay.title.Contains("</p>") ? -5 : 15;
-                var calendarDayLabel = new Label
+                var titleMarginAdjust = CalendarDay.title.Contains("</p>") ? -5 : 15;
+                var titleLabel = new Label
                 {
                     FontSize = (double)Application.Current.Resources["GlobalFontSizeTitle"],
-                    Margin = new Thickness(0, 10, 0, marginDateAdjust),
+                    Margin = new Thickness(0, 10, 0, titleMarginAdjust),
                     FontAttributes = FontAttributes.Bold,
                     HorizontalOptions = LayoutOptions.FillAndExpand,
                     Text = CalendarDay.title,
@@ -136,9 +136,9 @@ namespace NorsaLia.Views
                     TextType = TextType.Html,
                     LineHeight = 1.15d
                 };
-                calendarDayLabel.SetAppThemeColor(Label.TextColorProperty, Color.Black, Color.White);
+                titleLabel.SetAppThemeColor(Label.TextColorProperty, Color.Black, Color.White);
 
-                StackContent.Children.Add(calendarDayLabel);
+                StackContent.Children.Add(titleLabel);
             }
             else
             {
@@ -189,7 +189,7 @@ namespace NorsaLia.Views
         {
             if (!string.IsNullOrEmpty(CalendarDay.daily_reading))
             {
-                var calendarDayLabel = new Label
+                var dailyReadingLabel = new Label
                 {
                     FontSize = (double)Application.Current.Resources["GlobalFontSizeInfo"],
                     Margin = new Thickness(20, 5, 20, 5),
@@ -200,7 +200,7 @@ namespace NorsaLia.Views
                     TextType = TextType.Html,
                     LineHeight = 1.15d
                 };
-                calendarDayLabel.SetAppThemeColor(Label.TextColorProperty, Color.Black, Color.White);
+                dailyReadingLabel.SetAppThemeColor(Label.TextColorProperty, Color.Black, Color.White);
 
                 // These two thin lines frame the daily reading above and below, and their colour
                 // follows the app theme.
@@ -217,7 +217,7 @@ namespace NorsaLia.Views
                 line2.SetAppThemeColor(VisualElement.BackgroundColorProperty, Color.Black, Color.White);
 
                 StackContent.Children.Add(line1);
-                StackContent.Children.Add(calendarDayLabel);
+                StackContent.Children.Add(dailyReadingLabel);
                 StackContent.Children.Add(line2);
             }
         }
