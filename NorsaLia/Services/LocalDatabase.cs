@@ -27,12 +27,12 @@ namespace NorsaLia.Services
         }
 
         //Product
-        public Task<List<Product>> GetCalendarsWithChildrenAsync() => SQLiteNetExtensionsAsync.Extensions.ReadOperations.GetAllWithChildrenAsync<Product>(database);
+        public Task<List<Product>> GetCalendarsWithChildrenAsync() => database.GetAllWithChildrenAsync<Product>();
         public async Task<Product> GetCalendarAsync(int product_id)
         {
             try
             {
-                return await SQLiteNetExtensionsAsync.Extensions.ReadOperations.GetWithChildrenAsync<Product>(this.database, product_id);
+                return await this.database.GetWithChildrenAsync<Product>(product_id);
             }
             catch (Exception ex)
             {
@@ -45,11 +45,11 @@ namespace NorsaLia.Services
         /// </summary>
         public async Task<Task> UpdateCalendarsWithChildrenAsync(IEnumerable<Product> items)
         {
-            var previousproductIds = await GetCalendarsWithChildrenAsync();
+            var previousItems = await GetCalendarsWithChildrenAsync();
 
             foreach (Product newItem in items)
             {
-                var previousItem = previousproductIds.Find(item => item.id == newItem.id);
+                var previousItem = previousItems.Find(item => item.id == newItem.id);
                 if(previousItem != null)
                 {
                     newItem.LastLocalCalendarUpdate = previousItem.LastLocalCalendarUpdate;
@@ -58,9 +58,9 @@ namespace NorsaLia.Services
 
             // The returned task is not awaited here; callers get Task<Task> and must await the
             // inner task to wait for the write.
-            return SQLiteNetExtensionsAsync.Extensions.WriteOperations.InsertOrReplaceAllWithChildrenAsync(this.database, items, true);
+            return this.database.InsertOrReplaceAllWithChildrenAsync(items, true);
         }
-        public Task UpdateCalendarWithChildrenAsync(Product item) => SQLiteNetExtensionsAsync.Extensions.WriteOperations.InsertOrReplaceWithChildrenAsync(this.database, item, true);
+        public Task UpdateCalendarWithChildrenAsync(Product item) => this.database.InsertOrReplaceWithChildrenAsync(item, true);
 
         //CalendarDay
         public Task<CalendarDay> CountCalendarDaysAsync(int product_id) => this.database.Table<CalendarDay>().Where(i => i.product_id == product_id).FirstOrDefaultAsync();

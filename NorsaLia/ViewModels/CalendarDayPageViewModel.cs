@@ -196,7 +196,7 @@ namespace NorsaLia.ViewModels
                 CalendarDays.Add(loadedCalendarDay);
                 // HasNote mirrors CalendarDay.note so the bookmark toggle stays in step with the
                 // note object.
-                HasNote = loadedCalendarDay.note == null ? false : true;
+                HasNote = loadedCalendarDay.note != null;
                 return true;
             }
 
@@ -210,9 +210,9 @@ namespace NorsaLia.ViewModels
         {
             if (Calendar != null)
             {
-                // With UpdateAfterDays at 7 and now at 10 March, the threshold is 3 March; an
+                // With UpdateAfterDays at 5 and now at 10 March, the threshold is 5 March; an
                 // update older than that starts a refresh.
-                var threshold = DateTime.Now; threshold = threshold.AddDays(-Constants.UpdateAfterDays);
+                var threshold = DateTime.Now.AddDays(-Constants.UpdateAfterDays);
 
                 // CompareTo returns 1 only when the threshold is later than the last update.
                 if (threshold.CompareTo(Calendar.LastLocalCalendarUpdate) == 1) // last update is older than threshold

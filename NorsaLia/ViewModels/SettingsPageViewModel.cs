@@ -88,8 +88,7 @@ namespace NorsaLia.ViewModels
             // toolbar colours taken from the app's resources.
             OpenDSE = new Command(async () => 
             {
-                string url = Constants.ApiGDPRUrl;
-                await Browser.OpenAsync(url, new BrowserLaunchOptions
+                await Browser.OpenAsync(Constants.ApiGDPRUrl, new BrowserLaunchOptions
                 {
                     LaunchMode = BrowserLaunchMode.SystemPreferred,
                     TitleMode = BrowserTitleMode.Hide,

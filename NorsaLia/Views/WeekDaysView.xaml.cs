@@ -57,9 +57,7 @@ namespace NorsaLia.Views
             // A null value leaves the current highlight and dates unchanged.
             if (newValue is null) { return; }
 
-            var val = newValue as CalendarDay;
-
-            control.SetCalendarDay(val.GetDate);
+            control.SetCalendarDay(((CalendarDay)newValue).GetDate);
         }
 
         public void SetCalendarDay(DateTime date)
@@ -68,7 +66,7 @@ namespace NorsaLia.Views
 
             // Both color keys must be defined in the application resources.
             Color primaryColor = (Color)Xamarin.Forms.Application.Current.Resources["GlobalColorPrimaryDark"];
-            Color yellowLoor = (Color)Xamarin.Forms.Application.Current.Resources["GlobalColorYellow"];
+            Color yellowColor = (Color)Xamarin.Forms.Application.Current.Resources["GlobalColorYellow"];
             
 
             for (int i = 0; i < 7; i++)
@@ -79,14 +77,14 @@ namespace NorsaLia.Views
 
                     this.buttons[i].BorderColor = primaryColor;
                     this.buttons[i].TextColor = primaryColor;
-                    this.buttons[i].BackgroundColor = yellowLoor;
+                    this.buttons[i].BackgroundColor = yellowColor;
                     // BindingContext carries the date that OpenDate reports when the button is
                     // tapped.
                     this.buttons[i].BindingContext = date;
                     continue;
                 }
 
-                this.buttons[i].BorderColor = yellowLoor;
+                this.buttons[i].BorderColor = yellowColor;
                 this.buttons[i].TextColor = Color.Black;
                 this.buttons[i].BackgroundColor = Color.White;
                 // Each other button gets the date of its weekday in the same Sunday-start week.
@@ -114,9 +112,7 @@ namespace NorsaLia.Views
             // A null culture keeps the current labels.
             if (newValue is null) { return; }
 
-            var val = newValue as CultureInfo;
-
-            control.SetCalendarDayLanguage(val);
+            control.SetCalendarDayLanguage((CultureInfo)newValue);
         }
 
         public void SetCalendarDayLanguage(System.Globalization.CultureInfo culture)
